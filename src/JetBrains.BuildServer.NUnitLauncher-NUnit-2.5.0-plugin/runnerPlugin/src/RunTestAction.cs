@@ -1,0 +1,28 @@
+using JetBrains.BuildServer.CommonLoggers.Messages;
+using JetBrains.TeamCity.NUnitCommon.Arguments;
+
+namespace JetBrains.TeamCity.NUnitLauncher
+{
+  public class RunTestAction : TryOneAssemblyTest
+  {
+    private readonly NUnitEventListener myListener;
+    private readonly ITestOrderingStrategy myStrategy;
+    private readonly bool myIsRecentTestMode;
+
+    public RunTestAction(ITextMessage message, IBuildStatusServiceMessage errorReporter, ITestRunArguments testRunArguments, NUnitEventListener listener, AssemblyTest test, ITestOrderingStrategy strategy, bool isRecentTestMode) : base(message, errorReporter, testRunArguments, test)
+    {
+      myListener = listener;
+      myIsRecentTestMode = isRecentTestMode;
+      myStrategy = strategy;
+    }
+
+    protected override int Action(AssemblyTest test)
+    {
+      using (myListener.RecentTestMode(myIsRecentTestMode))
+      {
+        test.Run(myListener, myStrategy);
+      }
+      return 0;
+    }
+  }
+}

@@ -1,0 +1,9 @@
+namespace JetBrains.TeamCity.NUnitLauncher
+{
+  public enum TestRunResult
+  {
+    Success,
+    Failed,
+    Ignored
+  }
+}
