@@ -29,7 +29,7 @@ namespace JetBrains.TeamCity.NUnitLauncher {
       lock (events) {
         while (events.Count > 0 || !stopping) {
           while (events.Count > 0) {
-            Event e = events.Dequeue();
+            Event e = events.Dequeue(false);
             e.Send(eventListener);
           }
 

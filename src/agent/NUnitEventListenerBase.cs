@@ -8,7 +8,6 @@ using JetBrains.TeamCity.Utils;
 using log4net;
 using NUnit.Core;
 using System.IO;
-using StringUtil=NUnit.Util.StringUtil;
 
 namespace JetBrains.TeamCity.NUnitLauncher {
   [Serializable]

@@ -38,7 +38,7 @@ namespace JetBrains.TeamCity.NUnitLauncher
 
     public void LoadTest(string testAssembly, string testName, TestRunner runner)
     {
-      TestPackage package = new TestPackage(Path.GetFileName(testAssembly), new[] { testAssembly });
+      TestPackage package = new TestPackage(Path.GetFileName(testAssembly), new[] { Path.GetFullPath(testAssembly) });
       if (!runner.Load(package))
         throw new WarningException("Failed to load test assembly " + testAssembly);
     }
@@ -57,7 +57,7 @@ namespace JetBrains.TeamCity.NUnitLauncher
         filter = new AndFilter(orderingFilter, filter);
       }
       
-      return runner.Run(logger, filter);
+      return runner.Run(logger, filter, false, LoggingThreshold.Off);
     }
 
     public TestResult[] MergeResults(TestResult[] results)
@@ -139,7 +139,7 @@ namespace JetBrains.TeamCity.NUnitLauncher
     {
       ArrayList addinsFullPathList = new ArrayList(addins);
 
-      string explicitExtensionsAssembly = Path.Combine(AssemblyHelper.GetAssemblyDirectory(typeof(NUnitRunner)), "nunit.core.extensions.dll");
+      string explicitExtensionsAssembly = Path.Combine(AssemblyHelper.GetDirectoryName(typeof(NUnitRunner).Assembly), "nunit.core.extensions.dll");
       if(File.Exists(explicitExtensionsAssembly)) {
         LOG.DebugFormat("Added explicit extension from {0}", explicitExtensionsAssembly);
         addinsFullPathList.Add(explicitExtensionsAssembly);
@@ -176,7 +176,7 @@ namespace JetBrains.TeamCity.NUnitLauncher
 
       AssemblyResolver resolver = new AssemblyResolver();
       foreach(String addin in addins) {
-        resolver.AddPaths(Path.GetDirectoryName(addin));
+        resolver.AddDirectory(Path.GetDirectoryName(addin));
       }
 
       // load all addins (types with NUnitAddin attribute)

@@ -120,7 +120,7 @@ namespace JetBrains.TeamCity.NUnitLauncher
       ResultSummarizer summary = new ResultSummarizer(result);
       
       WriteSummaryReport(writer, summary);
-      if (summary.ErrorsAndFailures > 0)
+      if (summary.Errors + summary.Failures > 0)
         WriteErrorsAndFailuresReport(writer, result);
       if (summary.TestsNotRun > 0)
         WriteNotRunReport(writer, result);

@@ -1,0 +1,7 @@
+namespace JetBrains.TeamCity.NUnitCommon
+{
+  // The NUnit event listener of a runner plugin.
+  public interface INUnitEventListener
+  {
+  }
+}

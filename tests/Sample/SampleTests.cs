@@ -1,0 +1,61 @@
+using System;
+using System.Configuration;
+using NUnit.Core.Extensibility;
+using NUnit.Framework;
+
+namespace Sample
+{
+  [TestFixture]
+  public class Passing
+  {
+    [Test, Category("Fast")]
+    public void WritesOutput()
+    {
+      Console.WriteLine("Hello from the sample");
+    }
+
+    [Test, Category("Slow")]
+    public void ReadsConfig()
+    {
+      Assert.AreEqual("from the config file", ConfigurationManager.AppSettings["sample"]);
+    }
+
+    [Test, Explicit]
+    public void ExplicitTest()
+    {
+    }
+  }
+
+  [TestFixture]
+  public class Failing
+  {
+    [Test]
+    public void Fails()
+    {
+      Assert.AreEqual(1, 2, "one is not two");
+    }
+
+    [Test, Ignore("not ready")]
+    public void Ignored()
+    {
+    }
+  }
+
+  [TestFixture, Explicit]
+  public class ExplicitFixture
+  {
+    [Test]
+    public void Runs()
+    {
+    }
+  }
+
+  [NUnitAddin]
+  public class SampleAddin : IAddin
+  {
+    public bool Install(IExtensionHost host)
+    {
+      return true;
+    }
+  }
+}
