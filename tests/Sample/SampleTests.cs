@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Threading;
 using NUnit.Core.Extensibility;
 using NUnit.Framework;
 
@@ -44,9 +45,19 @@ namespace Sample
   [TestFixture, Explicit]
   public class ExplicitFixture
   {
-    [Test]
-    public void Runs()
+    [Test, Category("Unhandled")]
+    public void ThrowsOnAThread()
     {
+      Thread thread = new Thread(delegate() { throw new InvalidOperationException("thrown on a thread"); });
+      thread.Start();
+      thread.Join();
+    }
+
+    // Mono then refuses the launcher's AppDomain.Unload: the domain is already being unloaded.
+    [Test, Category("Unload")]
+    public void UnloadsItsDomain()
+    {
+      AppDomain.Unload(AppDomain.CurrentDomain);
     }
   }
 
