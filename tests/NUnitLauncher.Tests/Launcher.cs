@@ -13,15 +13,16 @@ namespace NUnitLauncher.Tests
   {
     public static readonly string Sample = Path.GetFullPath(Setting("Sample"));
 
-    public readonly string Folder = Path.Combine(Path.GetTempPath(), "launcher-" + Guid.NewGuid().ToString("N"));
-    public string Output;
-    public string Error;
-    public int ExitCode;
-
     public Launcher()
     {
+      Folder = Path.Combine(Path.GetTempPath(), "launcher-" + Guid.NewGuid().ToString("N"));
       Directory.CreateDirectory(Folder);
     }
+
+    public string Folder { get; private set; }
+    public string Output { get; private set; }
+    public string Error { get; private set; }
+    public int ExitCode { get; private set; }
 
     public static Launcher Run(params string[] args)
     {

@@ -26,9 +26,11 @@ namespace NUnitLauncher.Tests
     }
 
     [Fact]
-    public void SkipsAMissingAssemblyWithAWarning()
+    public void SkipsAMissingAssemblyWithAWarningAndRunsOneNamedRelatively()
     {
-      Launcher run = Launcher.RunSample(null, "Missing.dll");
+      Launcher run = new Launcher();
+      File.Copy(Launcher.Sample, Path.Combine(run.Folder, "Sample.dll"));
+      run.Start(null, "v4.0", "MSIL", "NUnit-2.5.0", "Missing.dll", "Sample.dll");
       Assert.Contains("##teamcity[message text='Assembly file \"Missing.dll\" does not exist. Assembly is skipped.' status='WARNING']", run.Output);
       Assert.Equal(new[] { "Sample.dll" }, run.Names("testSuiteStarted"));
     }
