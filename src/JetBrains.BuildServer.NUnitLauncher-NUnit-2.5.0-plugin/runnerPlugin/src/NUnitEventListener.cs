@@ -13,10 +13,10 @@ namespace JetBrains.TeamCity.NUnitLauncher
   public class NUnitEventListener : EternalMarshalByRef, EventListener, INUnitEventListener
   {
     private static readonly ILog LOG = LogManagerHelper.GetCurrentClassLogger();
-    private readonly NUnitListemerImpl myImpl;
+    private readonly NUnitListenerImpl myImpl;
     private int mySuiteDepth = 1;
 
-    public NUnitEventListener(NUnitListemerImpl impl)
+    public NUnitEventListener(NUnitListenerImpl impl)
     {
       myImpl = impl;
     }

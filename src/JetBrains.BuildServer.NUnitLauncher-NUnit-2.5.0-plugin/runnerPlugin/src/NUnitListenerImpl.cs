@@ -8,9 +8,9 @@ namespace JetBrains.TeamCity.NUnitLauncher
 {
   [Serializable]
   [ComponentImplementation]
-  public class NUnitListemerImpl : NUnitEventListenerBase
+  public class NUnitListenerImpl : NUnitEventListenerBase
   {
-    public NUnitListemerImpl(ITestMessage myLogger, ITextMessage myMessage, ITestListener[] myExtra) : base(myLogger, myMessage, myExtra)
+    public NUnitListenerImpl(ITestMessage myLogger, ITextMessage myMessage, ITestListener[] myExtra) : base(myLogger, myMessage, myExtra)
     {
     }
 
