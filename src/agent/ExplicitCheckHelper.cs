@@ -11,9 +11,9 @@ namespace JetBrains.TeamCity.NUnitLauncher {
       return !CheckAttributes(type);
     }
 
-    private static bool CheckAttributes(ICustomAttributeProvider methodInfo) {
-      if (methodInfo != null) {
-        foreach (object o in methodInfo.GetCustomAttributes(false)) {
+    private static bool CheckAttributes(ICustomAttributeProvider provider) {
+      if (provider != null) {
+        foreach (object o in provider.GetCustomAttributes(false)) {
           if (o.GetType().FullName.StartsWith("NUnit.Framework.ExplicitAttribute")) return true;
         }
       }

@@ -18,9 +18,9 @@ namespace JetBrains.TeamCity.NUnitLauncher
       this.errorReporter = errorReporter;
     }
 
-    public InitAssemblyAction CreateAction(ArrayList assemblies, string assemblyFile, NUnitTestArguments agrs)
+    public InitAssemblyAction CreateAction(ArrayList assemblies, string assemblyFile, NUnitTestArguments args)
     {
-      return new InitAssemblyAction(myMessage, errorReporter, myTestArgs, agrs, assemblyFile, myFactory, assemblies);
+      return new InitAssemblyAction(myMessage, errorReporter, myTestArgs, args, assemblyFile, myFactory, assemblies);
     }
   }
 }

@@ -46,10 +46,10 @@ namespace JetBrains.TeamCity.NUnitLauncher {
       }
     }
 
-    protected NUnitEventListenerBase(ITestMessage myLogger, ITextMessage myMessage, ITestListener[] myExtra) {
-      this.myLogger = myLogger;
-      this.myExtra = myExtra;
-      this.myMessage = myMessage;
+    protected NUnitEventListenerBase(ITestMessage logger, ITextMessage message, ITestListener[] extra) {
+      myLogger = logger;
+      myExtra = extra;
+      myMessage = message;
     }
     
     private class RecentTestFirstDisposable:IDisposable {

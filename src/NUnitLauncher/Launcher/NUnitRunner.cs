@@ -64,10 +64,10 @@ namespace JetBrains.TeamCity.NUnitLauncher
     {
       if(results.Length <= 1) return results;
 
-      var result0 = results[0];
-      if(result0 == null) return results;
+      var firstResult = results[0];
+      if(firstResult == null) return results;
 
-      var testInfo = result0.Test as TestInfo;
+      var testInfo = firstResult.Test as TestInfo;
       var result = new TestResult(testInfo);
       foreach(var testResult in results)
       {

@@ -20,9 +20,9 @@ namespace JetBrains.TeamCity.NUnitLauncher
     private readonly ITextMessage myTextMessage;
     private int reportIndex = 0;
 
-    public Formatter(ITextMessage myTextMessage)
+    public Formatter(ITextMessage textMessage)
     {
-      this.myTextMessage = myTextMessage;
+      myTextMessage = textMessage;
     }
 
     public void FormatResult(NUnitTestArguments testElement, TestResult result, NUnitFormatter[] formatters)

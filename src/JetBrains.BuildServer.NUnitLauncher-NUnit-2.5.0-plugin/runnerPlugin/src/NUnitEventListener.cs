@@ -92,11 +92,11 @@ namespace JetBrains.TeamCity.NUnitLauncher
 
     #endregion
 
-    private static void LogFinish(String testfinished, TestResult result)
+    private static void LogFinish(String eventName, TestResult result)
     {
       if (LOG.IsDebugEnabled)
       {
-        LOG.DebugFormat(testfinished + " ResultState:{0}, "
+        LOG.DebugFormat(eventName + " ResultState:{0}, "
                         + "RunState:{1}, "
                         + "FailureSite:{2}, "
                         + "message:{3}, "

@@ -10,7 +10,7 @@ namespace JetBrains.TeamCity.NUnitLauncher
   [ComponentImplementation]
   public class NUnitListenerImpl : NUnitEventListenerBase
   {
-    public NUnitListenerImpl(ITestMessage myLogger, ITextMessage myMessage, ITestListener[] myExtra) : base(myLogger, myMessage, myExtra)
+    public NUnitListenerImpl(ITestMessage logger, ITextMessage message, ITestListener[] extra) : base(logger, message, extra)
     {
     }
 

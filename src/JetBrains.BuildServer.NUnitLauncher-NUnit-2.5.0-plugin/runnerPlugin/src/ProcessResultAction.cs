@@ -33,7 +33,7 @@ namespace JetBrains.TeamCity.NUnitLauncher
 
     private int ProcessTestResult(String testAssembly, NUnitTestArguments testElement, TestResult result)
     {
-      int result1 = 0;
+      int failedResults = 0;
       if (result == null)
       {
         LOG.Debug("Tests finished: returned null result");
@@ -49,7 +49,7 @@ namespace JetBrains.TeamCity.NUnitLauncher
         LOG.InfoFormat("result == null || result.IsFailure for {0}", testAssembly);
         if (result != null)
         {
-          result1++;
+          failedResults++;
           if (testElement.HaltOnFailure || myTestRunArguments.HaltOnFirstFailure)
           {
             String report = string.Format("Some tests has failed in {0}, tests run terminated. {1}", testAssembly, result.Message);
@@ -68,7 +68,7 @@ namespace JetBrains.TeamCity.NUnitLauncher
           LOG.InfoFormat("No test result has been returned from NUnit");
         }
       }
-      return result1;
+      return failedResults;
     }
   }
 }
