@@ -68,7 +68,7 @@ namespace JetBrains.TeamCity.NUnitLauncher {
 
     public TestResult[] TestResults {
       get {      
-        return (TestResult[]) myProvider.MergeResults((TestResult[]) myTestResults.ToArray(typeof(TestResult)));
+        return myProvider.MergeResults((TestResult[]) myTestResults.ToArray(typeof(TestResult)));
       }
     }
 

@@ -71,11 +71,9 @@ namespace JetBrains.TeamCity.NUnitLauncher
       var result = new TestResult(testInfo);
       foreach(var testResult in results)
       {
-        var result1 = testResult;
-
-        if(result1 != null && result1.Results != null)
+        if(testResult != null && testResult.Results != null)
         {
-          foreach(TestResult test in result1.Results)
+          foreach(TestResult test in testResult.Results)
             result.AddResult(test);
         }
         else result.AddResult(testResult);

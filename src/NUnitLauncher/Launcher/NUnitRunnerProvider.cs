@@ -4,8 +4,6 @@ using NUnit.Core;
 
 namespace JetBrains.TeamCity.NUnitLauncher
 {
-  using System;
-
   public interface INUnitRunnerProvider
   {
     Type TestRunnerType { get; }

@@ -28,7 +28,7 @@ namespace JetBrains.TeamCity.NUnitLauncher
       myMessage = message;
       myContainer = container;
       myPluginName = Path.GetFileName(Path.GetDirectoryName(new Uri(GetType().Assembly.CodeBase).LocalPath));
-      myNUnitArguments = (NUnitArguments) new NUnitArguments(myPluginName).Load(arguments);
+      myNUnitArguments = new NUnitArguments(myPluginName).Load(arguments);
     }
 
     public int Run()
